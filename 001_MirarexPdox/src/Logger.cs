@@ -1,0 +1,5 @@
+namespace Mirarex.Pdox {
+	public interface Logger {
+		void Info(string message);
+	}
+}

@@ -1,0 +1,9 @@
+namespace Mirarex.Pdox.Scripting {
+	public enum NodeType {
+		Text,
+		Comment,
+		Element,
+		Document,
+		Other,
+	}
+}

@@ -1,0 +1,5 @@
+static class _Internal
+{
+    public const string VersionName = "1.38.4";
+    public const string Version = VersionName + ".0";
+}
