@@ -1,7 +1,7 @@
 using System;
 using Mirarex.Common.IO;
 using Mirarex.Pdox.Scripting;
-using Mirarex.Pdox.Scripting.DocTypes;
+using static Mirarex.Pdox.Scripting.DocTypes;
 
 namespace Mirarex.Pdox.IO
 {

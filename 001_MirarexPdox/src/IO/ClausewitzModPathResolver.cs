@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Mirarex.Common.IO;
 using Mirarex.Pdox.Scripting;
-using Mirarex.Pdox.Scripting.DocTypes;
+using static Mirarex.Pdox.Scripting.DocTypes;
 
 namespace Mirarex.Pdox.IO
 {

@@ -767,8 +767,8 @@ namespace Mirarex.Pdox.IO
 				if ( modResolved.Exists() || dependencySortedMods[ i ].ReplacePaths.Any( p => p.IsRootOf(path) ) )
 				{
 					// Index 0 is the selected mod itself; anything found in a dependency is
-					// labelled PackagedMod.
-					sourceType = i == 0 ? SourceType.UnpackagedMod : SourceType.PackagedMod;
+					// labelled BaseMod.
+					sourceType = i == 0 ? SourceType.CurrentMod : SourceType.BaseMod;
 					return modResolved;
 				}
 			}
@@ -789,7 +789,7 @@ namespace Mirarex.Pdox.IO
                 FilePath modResolved = dependencySortedMods[i].ModPath + path;
 				if ( modResolved.Exists() || dependencySortedMods[ i ].ReplacePaths.Any( p => p.IsRootOf(path) ) )
 				{
-					sourceType = i == 0 ? SourceType.UnpackagedMod : SourceType.PackagedMod;
+					sourceType = i == 0 ? SourceType.CurrentMod : SourceType.BaseMod;
 					return modResolved;
 				}
 			}

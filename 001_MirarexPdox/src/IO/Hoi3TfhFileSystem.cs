@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Mirarex.Pdox.Scripting;
-using Mirarex.Pdox.Scripting.DocTypes;
+using static Mirarex.Pdox.Scripting.DocTypes;
 using Mirarex.Common.IO;
 
 namespace Mirarex.Pdox.IO

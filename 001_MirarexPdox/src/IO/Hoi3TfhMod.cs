@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Mirarex.Common.IO;
 using Mirarex.Pdox.Scripting;
-using Mirarex.Pdox.Scripting.DocTypes;
+using static Mirarex.Pdox.Scripting.DocTypes;
 
 namespace Mirarex.Pdox.IO
 {
@@ -46,7 +46,7 @@ namespace Mirarex.Pdox.IO
 
             DirectoryPath localModPath = new DirectoryPath(pathElement.CoerceString());
             if (localModPath.Path.StartsWith("tfh", StringComparison.OrdinalIgnoreCase) == false)
-                localModPath = DirectoryPath.Create("tfh" + localModPath);
+                localModPath = DirectoryPath.Create("tfh") + localModPath;
             ModPath = localModPath;
 
             HasArchiveNode = archiveElement != null;

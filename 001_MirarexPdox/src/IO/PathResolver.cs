@@ -37,6 +37,7 @@ namespace Mirarex.Pdox.IO {
 			return true;
 		}
 		protected IList<string> DirectoryGetFiles(string path, string searchPattern, SearchOption searchOption) {
+			if (!io.Directory.Exists(path)) return new List<string>();
 			var files = io.Directory.EnumerateFiles(path, searchPattern, searchOption);
 			if (Is3CharExtensionWildcard(searchPattern)) {
 				files = files.Where(s => s.EndsWith(searchPattern.Substring(1), StringComparison.OrdinalIgnoreCase));

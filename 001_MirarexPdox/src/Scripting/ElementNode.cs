@@ -60,7 +60,7 @@ namespace Mirarex.Pdox.Scripting
 				switch (node.NodeType)
 				{
 					case NodeType.Element:
-					case NodeType.Character:
+					case NodeType.Other:
 					case NodeType.Text:
 						this.Add(node);
 						break;

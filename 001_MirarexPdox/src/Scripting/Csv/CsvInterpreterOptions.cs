@@ -183,6 +183,7 @@ namespace Mirarex.Pdox.Scripting.Csv
 			                           IgnoredColumns.Select(
 			                           	col =>
 			                           	(Node) new ElementNode("Item", col.ToString(CultureInfo.InvariantCulture))));
+			cols.Metadata.Add(PdoDocument.PdoListMetadataKey);
 			var node =
 				new ElementNode("Options", new Node[]
 				                	{
