@@ -139,6 +139,7 @@ namespace Mirarex.Validator
 			}
 			else
 			{
+				schemeCollection.Remember(manager.SelectedGame.Key, manager.ModName, manager.GamePath);
 				txtStatusLog.Clear();
 				manager.Run(Dispatcher);
 			}

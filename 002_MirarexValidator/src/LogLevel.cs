@@ -1,0 +1,10 @@
+namespace Mirarex.Validator
+{
+	public enum LogLevel
+	{
+		D,
+		I,
+		W,
+		E,
+	}
+}
