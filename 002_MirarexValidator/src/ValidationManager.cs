@@ -113,7 +113,7 @@ namespace Mirarex.Validator
 				var batch = pending;
 				pending = new List<ValidationError>();
 				lastHandOver = DateTime.UtcNow;
-				dispatcher.BeginInvoke(new Action(() => { foreach (var error in batch) Errors.Add(error); }));
+				dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { foreach (var error in batch) Errors.Add(error); }));
 			};
 
 			try
@@ -140,7 +140,7 @@ namespace Mirarex.Validator
 			catch (Exception ex)
 			{
 				// Thrown again on the UI thread, where the program logs it, tells it and ends.
-				dispatcher.BeginInvoke(new Action(() => { throw new InvalidOperationException("The validation failed.", ex); }));
+				dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { throw new InvalidOperationException("The validation failed.", ex); }));
 			}
 			finally
 			{
