@@ -84,7 +84,6 @@ namespace Mirarex.Validator
 					}
 				}
 			}
-			RaisePropertyChanged("Games");
 			Errors.ErrorShowLevel = Context.Saver.ErrorShowLevel;
 		}
 
