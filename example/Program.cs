@@ -43,11 +43,19 @@ class Program : Logger
 				default: Console.WriteLine("Unknown file system " + args[2]); return 2;
 			}
 			PathResolver resolver = args.Length == 5 ? system.CreateResolverForBase() : null;
-			foreach (var mod in system.EnumerateMods())
+			try
 			{
-				Console.WriteLine("mod: " + mod.ModName + (mod.Error == null ? "" : " (" + mod.Error + ")"));
-				if (args.Length == 6 && mod.IsInstanceOfMod(args[5]))
-					resolver = system.CreateResolverForMod(mod);
+				foreach (var mod in system.EnumerateMods())
+				{
+					Console.WriteLine("mod: " + mod.ModName + (mod.Error == null ? "" : " (" + mod.Error + ")"));
+					if (args.Length == 6 && mod.IsInstanceOfMod(args[5]))
+						resolver = system.CreateResolverForMod(mod);
+				}
+			}
+			catch (CorruptModFileException ex)
+			{
+				Console.WriteLine(ex.Message + (ex.InnerException == null ? "" : " (" + ex.InnerException.Message + ")"));
+				return 1;
 			}
 			if (resolver == null)
 			{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Mirarex.Common.IO;
 using Mirarex.Pdox.IO;
 using Xunit;
@@ -91,7 +92,7 @@ namespace Mirarex.Pdox.Tests
 		public void Eu4ModResolvesThroughItsDependenciesToTheGame()
 		{
 			using (var game = new GameFolder()
-				.Add("userdir.txt", "data")
+				.Add("userdir.txt", "data\r\n")
 				.Add("events/a.txt").Add("events/b.txt").Add("events/c.txt").Add("decisions/base.txt")
 				.Add("data/mod/main.mod", "name = \"Main\"\r\npath = \"mod/main\"\r\ndependencies = { \"Dep\" \"Gone\" }\r\nreplace_path = \"decisions\"")
 				.Add("data/mod/main/events/a.txt")
@@ -167,6 +168,19 @@ namespace Mirarex.Pdox.Tests
 				File.Delete(game.Path.ChildFile("tfh/mod/a.mod"));
 				var system = new Hoi3TfhFileSystem(game.Path, game);
 				Assert.Throws<CorruptModFileException>(() => system.CreateResolverForMod(system.EnumerateMods().Single()));
+			}
+		}
+
+		[Fact]
+		public void ExampleTellsACorruptDescriptorAndItsReason()
+		{
+			using (var game = new GameFolder().Add("tfh/mod/bad.mod", "name = \"Bad\""))
+			{
+				var output = new StringWriter();
+				Console.SetOut(output);
+				var code = Assembly.Load("Mirarex.Pdox.Example").EntryPoint.Invoke(null, new object[] { new[] { "files", game.Path.ToString(), "Hoi3Tfh", "events", "*.txt" } });
+				Assert.Equal(1, code);
+				Assert.Equal("Corrupt mod file: " + game.Path.ChildFile("tfh/mod/bad.mod") + " (Missing node 'path'.)", output.ToString().Trim());
 			}
 		}
 	}

@@ -62,6 +62,14 @@ namespace Mirarex.Pdox.Tests
 			Assert.Equal("say \"hi\"", doc.CoerceElement("text").CoerceString());
 		}
 
+		[Fact]
+		public void ScriptedEffectAtTheEndOfTheFileIsABlock()
+		{
+			var doc = DocTypes.Pdo.FromText("a = b\r\n$EFFECT$");
+			Assert.Contains(PdoDocument.PdoEu4ScriptedEffectBlock, doc.CoerceElement("$EFFECT$").Metadata);
+			Assert.Contains("$EFFECT$", DocTypes.Pdo.ToText(doc));
+		}
+
 		[Theory]
 		[InlineData("a = b }", PdoErrors.UnexpectedClosingBracket, 1, 7)]
 		[InlineData("a = { b = c", PdoErrors.ExpectedClosingBracket, -1, -1)]

@@ -308,7 +308,7 @@ namespace Mirarex.Pdox.IO
                     logger.Info("Using data path of " + userDataPath);
                     useDefaults = false;
 
-                    DirectoryPath userDataPathResolved = DirectoryPath.Create(userDataPath);
+                    DirectoryPath userDataPathResolved = DirectoryPath.Create(userDataPath.Trim());
                     logger.Info("Using actual data path of: " + userDataPathResolved);
 
                     if (!Path.IsPathRooted(userDataPathResolved))

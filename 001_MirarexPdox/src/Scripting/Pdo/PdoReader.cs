@@ -174,7 +174,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 				}
 				else if (token.TokenType == TokenType.Literal)
 				{
-					if (token.Value.StartsWith("$") && token.Value.EndsWith("$") && lexer.PeekToken(parent).TokenType != TokenType.EqualsSign)
+					if (token.Value.StartsWith("$") && token.Value.EndsWith("$") && (!lexer.EnsureQueueCount(parent) || lexer.PeekToken(parent).TokenType != TokenType.EqualsSign))
 					{
 						// We need a work around for EU4's scripted effects.
 						// These are really a holdover from Lua, where you can kind of inject code without necessarily running the code.
