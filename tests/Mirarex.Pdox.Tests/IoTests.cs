@@ -121,6 +121,24 @@ namespace Mirarex.Pdox.Tests
 		}
 
 		[Fact]
+		public void UserdirOutsideTheGameMayHaveNoModsAndShowsItsFilesWhole()
+		{
+			using (var docs = new GameFolder())
+			using (var game = new GameFolder().Add("events/c.txt"))
+			{
+				game.Add("userdir.txt", docs.Path);
+				Assert.Empty(new Eu4FileSystem(game.Path, game).EnumerateMods());
+
+				docs.Add("mod/main.mod", "name = Main\r\npath = \"" + docs.Path + "/mod/main\"\r\ndependencies = { Dep }").Add("mod/main/x.txt")
+					.Add("mod/dep.mod", "name = Dep\r\npath = \"" + docs.Path + "/mod/dep\"").Add("mod/dep/events/b.txt");
+				var system = new Eu4FileSystem(game.Path, game);
+				var resolver = system.CreateResolverForMod(system.EnumerateMods().Single(m => m.ModName == "Main"));
+				Assert.Equal(new[] { "BaseMod " + docs.Path.ChildFile("mod/dep/events/b.txt").Path.Replace('\\', '/'), "Vanilla events/c.txt" },
+					CDirectory.GetFiles(resolver, "events").Select(Display));
+			}
+		}
+
+		[Fact]
 		public void Ck2ReadsModsFromTheGameWhenUserdirPointsBackAtIt()
 		{
 			using (var game = new GameFolder().Add("mod/m.mod", "name = \"M\"\r\npath = \"mod/m\"\r\narchive = \"mod/m.zip\""))
@@ -166,8 +184,11 @@ namespace Mirarex.Pdox.Tests
 				Assert.Contains("'path'", ex.InnerException.Message);
 
 				File.Delete(game.Path.ChildFile("tfh/mod/a.mod"));
+				game.Add("tfh/mod/c.mod", "name = c\r\npath = mod/c\r\ndependencies = { Gone }").Add("tfh/mod/c/x.txt");
 				var system = new Hoi3TfhFileSystem(game.Path, game);
-				Assert.Throws<CorruptModFileException>(() => system.CreateResolverForMod(system.EnumerateMods().Single()));
+				Assert.Throws<CorruptModFileException>(() => system.CreateResolverForMod(system.EnumerateMods().Single(m => m.ModName == "b")));
+				var gone = Assert.Throws<CorruptModFileException>(() => system.CreateResolverForMod(system.EnumerateMods().Single(m => m.ModName == "c")));
+				Assert.Contains("\"Gone\"", gone.Message);
 			}
 		}
 

@@ -143,6 +143,20 @@ namespace Mirarex.Pdox.Tests
 		}
 
 		[Fact]
+		public void SpecialFormsAreWrittenAsTheyWereRead()
+		{
+			var lines = new[] { "list = { \"two words\" w }", "{ u v }", "{ }", "[[cond]", "\tz = 3", "]", "$EFFECT$" };
+			Assert.Equal(lines, DocTypes.Pdo.ToText(DocTypes.Pdo.FromText(string.Join("\r\n", lines))).Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
+
+			var areas = DocTypes.PdoWithEu4AreasHack;
+			Assert.StartsWith("area = { color = { 1 2 3 } 10 11 }", areas.ToText(areas.FromText("area = { color = { 1 2 3 } 10 11 }")));
+
+			var doc = new Document();
+			doc.Add(new CommentNode("one\ntwo\r\nthree"));
+			Assert.Equal(new[] { "# one", "# two", "# three" }, DocTypes.Pdo.ToText(doc).Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
+		}
+
+		[Fact]
 		public void QuotesFollowTheValueAndTheQuoteStatus()
 		{
 			var element = new ElementNode("key", "plain_value-1.5");
@@ -285,6 +299,7 @@ namespace Mirarex.Pdox.Tests
 			Assert.Equal("12", digits.ReadUntil(c => !char.IsDigit(c)));
 			Assert.Equal('a', digits.Current);
 			Assert.Equal("b", digits.ReadUntil(c => false));
+			Assert.Equal("ab", new StringWindow("ab;").ReadUntil(c => c == ';'));
 		}
 	}
 }

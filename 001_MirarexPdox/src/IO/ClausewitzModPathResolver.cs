@@ -97,7 +97,7 @@ namespace Mirarex.Pdox.IO
         {
             sourceType = SourceType.Vanilla;
 
-            if (path.Path[1] == ':') // Full path
+            if (path.Path.Length > 1 && path.Path[1] == ':') // Full path
                 return path;
 
             var basePath = RootPath + path;
@@ -129,7 +129,7 @@ namespace Mirarex.Pdox.IO
         {
             sourceType = SourceType.Vanilla;
 
-            if (path.Path[1] == ':') // Full path
+            if (path.Path.Length > 1 && path.Path[1] == ':') // Full path
                 return path;
             var basePath = RootPath + path;
             if (modDirPath == null)

@@ -326,11 +326,12 @@ namespace Mirarex.Pdox.IO
                     {
                         logger.Info("Enumerating from userdir in " + userDataPathResolved);
 
-                        foreach (Clausewitz2Mod m in GetModsInPath(userDataPathResolved.ChildDirectory("mod")))
-                        {
-                            logger.Info("Found mod " + m);
-                            yield return m;
-                        }
+                        if (userDataPathResolved.ChildDirectory("mod").Exists())
+                            foreach (Clausewitz2Mod m in GetModsInPath(userDataPathResolved.ChildDirectory("mod")))
+                            {
+                                logger.Info("Found mod " + m);
+                                yield return m;
+                            }
                     }
                     else
                     {
@@ -704,8 +705,8 @@ namespace Mirarex.Pdox.IO
 
         /// <summary>
         /// Removes the folder prefix plus its separator. E.g. mod folder C:\M\foo and resolved
-        /// C:\M\foo\common\a.txt give &lt;mod&gt;\common\a.txt; any other path has the root prefix
-        /// removed instead.
+        /// C:\M\foo\common\a.txt give &lt;mod&gt;\common\a.txt; any other path under the root has the
+        /// root prefix removed instead, and a path outside it is shown whole.
         /// </summary>
         string GetModDisplayString(SmartPath resolvedPath, DirectoryPath rootPath, DirectoryPath modDirPath )
 		{
@@ -714,7 +715,7 @@ namespace Mirarex.Pdox.IO
 
             if (isModFile)
                 resultString = resultString.Remove( 0, modDirPath.ToString().Length + 1 );
-            else
+            else if ( rootPath.IsRootOf( resolvedPath ) )
                 resultString = resultString.Remove( 0, rootPath.ToString().Length + 1 );
 
 			return ( isModFile ? @"<mod>\" : "" ) + resultString;
@@ -758,7 +759,7 @@ namespace Mirarex.Pdox.IO
 			sourceType = SourceType.Vanilla;
 
             // use absolute path if it is absolute
-			if ( path.Path[ 1 ] == ':' )
+			if ( path.Path.Length > 1 && path.Path[ 1 ] == ':' )
 				return path;
 
 			for ( int i = 0; i < dependencySortedMods.Count; ++i )
@@ -781,7 +782,7 @@ namespace Mirarex.Pdox.IO
 			sourceType = SourceType.Vanilla;
 
             // use absolute path if it is absolute
-			if ( path.Path[ 1 ] == ':' )
+			if ( path.Path.Length > 1 && path.Path[ 1 ] == ':' )
 				return path;
 
 			for ( int i = 0; i < dependencySortedMods.Count; ++i )

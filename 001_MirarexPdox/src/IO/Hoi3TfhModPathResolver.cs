@@ -38,7 +38,8 @@ namespace Mirarex.Pdox.IO
                 dependencySortedMods.Add(currentMod);
 
                 foreach (var dep in currentMod.Dependencies)
-                    dependenciesQueue.Enqueue(allMods.Single(m => m.ModName == dep));
+                    dependenciesQueue.Enqueue(allMods.FirstOrDefault(m => m.ModName == dep) ?? throw new CorruptModFileException(
+                        "The dependency \"" + dep + "\" of \"" + currentMod.ModName + "\" was not found.", null, currentMod.OriginalModFilePath));
             }
 
             dependencySortedMods.Add(new Hoi3TfhMod());
@@ -87,7 +88,7 @@ namespace Mirarex.Pdox.IO
         {
             sourceType = SourceType.Vanilla;
 
-            if (path.Path[1] == ':') // Full path
+            if (path.Path.Length > 1 && path.Path[1] == ':') // Full path
                 return path;
 
             for (int i = 0; i < dependencySortedMods.Count; i++)
@@ -117,7 +118,7 @@ namespace Mirarex.Pdox.IO
         {
             sourceType = SourceType.Vanilla;
 
-            if (path.Path[1] == ':') // Full path
+            if (path.Path.Length > 1 && path.Path[1] == ':') // Full path
                 return path;
 
             for (int i = 0; i < dependencySortedMods.Count; i++)

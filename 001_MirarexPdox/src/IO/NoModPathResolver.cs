@@ -35,7 +35,7 @@ namespace Mirarex.Pdox.IO
         public override DirectoryPath Resolve(DirectoryPath path, out SourceType sourceType)
         {
             sourceType = SourceType.Vanilla;
-            if (path.Path[1] == ':') // Full path
+            if (path.Path.Length > 1 && path.Path[1] == ':') // Full path
                 return path;
             return RootPath.ChildDirectory(path);
         }
@@ -43,7 +43,7 @@ namespace Mirarex.Pdox.IO
         public override FilePath Resolve(FilePath path, out SourceType sourceType)
         {
             sourceType = SourceType.Vanilla;
-            if (path.Path[1] == ':') // Full path
+            if (path.Path.Length > 1 && path.Path[1] == ':') // Full path
                 return path;
             return RootPath.ChildFile(path);
         }

@@ -39,7 +39,10 @@ namespace Mirarex.Pdox.Scripting
 			if (_children == null)
 				return false;
 
-			return children.Remove(node);
+			if (!children.Remove(node))
+				return false;
+			node.Parent = null;
+			return true;
 		}
 
 		public int IndexOf(Node node)

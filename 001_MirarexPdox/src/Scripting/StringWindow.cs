@@ -123,13 +123,14 @@ namespace Mirarex.Pdox.Scripting
 		public string ReadUntil(Predicate<char> condition)
 		{
 			var offset = startIndex + Position + 1;
+			var found = false;
 			while (CanMoveForward)
 			{
 				var last = MoveNext();
-				if (condition(last))
+				if (found = condition(last))
 					break;
 			}
-			if (Position + 1 == Length)
+			if (!found)
 				return data.Substring(offset, startIndex + Position - offset + 1);
 
 			return data.Substring(offset, startIndex + Position - offset);

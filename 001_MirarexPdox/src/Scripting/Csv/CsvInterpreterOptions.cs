@@ -169,6 +169,7 @@ namespace Mirarex.Pdox.Scripting.Csv
 			options.AllowExtraColumns = bool.Parse(node.Element("AllowExtraColumns").CoerceString());
 			options.IncludeExtraColumns = bool.Parse(node.Element("IncludeExtraColumns").CoerceString());
 			options.EmptyLinesAllowed = bool.Parse(node.Element("AllowEmptyLines").CoerceString());
+			options.AllowCommentLine = node.Element("AllowCommentLine") != null && bool.Parse(node.Element("AllowCommentLine").CoerceString());
 			options.SetIgnoredColumns(node.Element("ColumnsToDiscard").GetListValuesOrEmpty().Select(int.Parse));
 			return options;
 		}
@@ -194,6 +195,7 @@ namespace Mirarex.Pdox.Scripting.Csv
 				                		new ElementNode("AllowEmptyLines", EmptyLinesAllowed.ToString()),
 				                		new ElementNode("AllowExtraColumns", AllowExtraColumns.ToString()),
 				                		new ElementNode("IncludeExtraColumns", IncludeExtraColumns.ToString()),
+				                		new ElementNode("AllowCommentLine", AllowCommentLine.ToString()),
 				                		cols
 				                	});
 			node.SetStartingPosition(-1, -1, -1);

@@ -124,7 +124,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 						var conditionToken = lexer.PopToken(parent);
 						if (conditionToken.TokenType != TokenType.Literal)
 						{
-							throw new ParseException("Expected variable.", "DUNNO", token.GetRange());
+							throw new ParseException("Expected variable.", "DUNNO", conditionToken.GetRange());
 						}
 
 						var conditionString = conditionToken.Value;
@@ -155,7 +155,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 
 						var conditionNameNode = new TextNode(conditionString);
 						conditionNode.Add(conditionNameNode);
-						conditionToken.ApplyLocationToNode(conditionNode);
+						conditionToken.ApplyLocationToNode(conditionNameNode);
 
 						var bodyNode = new ElementNode("conditional-body");
 						secondOpeningBracketToken.ApplyLocationToNode(bodyNode);

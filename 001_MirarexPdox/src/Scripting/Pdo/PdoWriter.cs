@@ -36,12 +36,15 @@ namespace Mirarex.Pdox.Scripting.Pdo
 				case NodeType.Comment:
 				{
 					// Comments can run multiple lines, so each line is written separately
-					string[] lines = ((CommentNode) node).Comment.Split('\r');
+					string[] lines = ((CommentNode) node).Comment.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
+					var separator = string.Empty;
 					foreach (var line in lines)
 					{
+						writer.Write(separator);
 						writer.Write(tab);
 						writer.Write("# ");
 						writer.Write(line.Trim());
+						separator = writer.NewLine;
 					}
 				}
 					break;
@@ -61,10 +64,18 @@ namespace Mirarex.Pdox.Scripting.Pdo
 					if (element.HasMetadata && element.Metadata.Contains("pdo:list"))
 					{						
 						writer.Write(tab);
-						writer.Write(element.Name);
-						writer.Write(" = { ");
+						writer.Write(isNamelessNode ? "{ " : element.Name + " = { ");
+						// Named children, such as an area's color, come before the list's values.
+						foreach (var other in element.Elements().Where(e => e.Name != "Item"))
+						{
+							WriteRec(other, writer, string.Empty);
+							writer.Write(" ");
+						}
 						foreach (TextNode sub in element.Elements("Item").SelectMany(e => e.Children()))
-							writer.Write(sub.Text + " ");
+						{
+							var text = PdoEncoder.Encode(sub.Text);
+							writer.Write(NeedsQuotes(text) ? "\"" + text + "\" " : text + " ");
+						}
 						writer.Write("}");
 					}
 					else if (element.ChildCount == 1 && element[0].NodeType == NodeType.Text)
@@ -80,11 +91,26 @@ namespace Mirarex.Pdox.Scripting.Pdo
 						writer.Write(text);
 						if (needsQuotes) writer.Write('\"');
 					}
+					else if (element.HasMetadata && element.Metadata.Contains("pdo:square-bracket-hack"))
+					{
+						writer.Write(tab);
+						writer.Write("[[" + element.CoerceElement("conditional-name").CoerceString() + "]");
+						writer.WriteLine();
+						foreach (var item in element.CoerceElement("conditional-body").Children())
+						{
+							WriteRec(item, writer, newTab);
+							writer.WriteLine();
+						}
+						writer.Write(tab);
+						writer.Write("]");
+					}
 					else if (!element.HasChildren)
 					{
 						writer.Write(tab);
-						writer.Write(element.Name);
-						writer.Write(" = { }");
+						if (element.HasMetadata && element.Metadata.Contains("pdo:eu4-scripted-effect-block"))
+							writer.Write(element.Name);
+						else
+							writer.Write(isNamelessNode ? "{ }" : element.Name + " = { }");
 					}
 					else
 					{
