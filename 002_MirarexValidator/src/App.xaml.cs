@@ -127,6 +127,7 @@ namespace Mirarex.Validator
 		{
 			Log.E(Tag, Mirarex.Validator.Properties.Resources.App_FatalErrorFormat.FormatCurrentCulture(DateTime.UtcNow, Assembly.GetExecutingAssembly().GetName().Version, e.Exception, "1.38.4"));
 			MessageBox.Show(Mirarex.Validator.Properties.Resources.App_FatalErrorMessage);
+			e.Handled = true;
 			DispatcherUnhandledException -= App_DispatcherUnhandledException;
 			Shutdown();
 		}

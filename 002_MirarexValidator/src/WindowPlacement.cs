@@ -68,7 +68,8 @@ namespace Mirarex.Validator
 		/// <summary>
 		/// Expects a string produced by GetPlacement; null or empty does nothing. The decoded bytes
 		/// are copied into unmanaged memory of the struct's size, read back as WINDOWPLACEMENT, and
-		/// the memory is freed before SetWindowPlacement is called.
+		/// the memory is freed before SetWindowPlacement is called. A window saved minimized comes back
+		/// shown normally.
 		/// </summary>
 		public static void SetPlacement(IntPtr windowHandle, string base64string)
 		{
@@ -83,6 +84,7 @@ namespace Mirarex.Validator
 			Marshal.Copy(wpByte, 0, allocHGlobal, size);
 			placement = (WINDOWPLACEMENT)Marshal.PtrToStructure(allocHGlobal, placement.GetType());
 			Marshal.FreeHGlobal(allocHGlobal);
+			placement.showCmd = placement.showCmd == SW_SHOWMINIMIZED ? SW_SHOWNORMAL : placement.showCmd;
 
 			SetWindowPlacement(windowHandle, ref placement);
 		}
