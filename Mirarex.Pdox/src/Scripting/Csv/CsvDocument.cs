@@ -83,7 +83,7 @@ namespace Mirarex.Pdox.Scripting.Csv
 			{
 				parts = ToParts(reader);
 				if (parts == null || parts.Length == 0)
-					throw new ParseException("Header expected.", "HEADER-EXPECTED",
+					throw new ParseException("Header expected.", ErrorCodes.HeaderExpected,
 					                         new Range(0, 1, 1, reader.Index, reader.Line, reader.Column));
 				ret.Add(ParseHeader(parts));
 			}
@@ -163,7 +163,7 @@ namespace Mirarex.Pdox.Scripting.Csv
 			if (line.Trim().Length == 0)
 			{
 				if (options.EmptyLinesAllowed) return new Text[0];
-				throw new ParseException("Illegal empty line at line " + firstLine, "ILLEGAL-EMPTY-LINE", range);
+				throw new ParseException("Illegal empty line at line " + firstLine, ErrorCodes.IllegalEmptyLine, range);
 			}
 
 			bool isCommentLine = options.AllowCommentLine && line.Contains(options.CommentSymbol);
@@ -176,7 +176,7 @@ namespace Mirarex.Pdox.Scripting.Csv
 				}
 				throw new ParseException(String.Format("Expected {0} columns, but actually {1} columns at line {2}.",
 				                                       options.ColumnCount, parts.Length, firstLine),
-				                         "INCORRECT-COLUMN-COUNT", range);
+				                         ErrorCodes.IncorrectColumnCount, range);
 			}
 
 			Text[] mutableParts = new Text[options.IncludeExtraColumns ? parts.Length : options.ColumnCount];

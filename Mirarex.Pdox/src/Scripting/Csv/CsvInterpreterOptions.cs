@@ -183,7 +183,7 @@ namespace Mirarex.Pdox.Scripting.Csv
 			var cols = new ElementNode("ColumnsToDiscard",
 			                           IgnoredColumns.Select(
 			                           	col =>
-			                           	(Node) new ElementNode("Item", col.ToString(CultureInfo.InvariantCulture))));
+			                           	new ElementNode(PdoDocument.PdoListItemName, col.ToString(CultureInfo.InvariantCulture))));
 			cols.Metadata.Add(PdoDocument.PdoListMetadataKey);
 			var node =
 				new ElementNode("Options", new Node[]

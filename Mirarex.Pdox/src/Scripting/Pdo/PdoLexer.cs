@@ -130,7 +130,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 							// I have separate error messages for the smart-quote characters because those were where annoying errors.
 							var message = "Invalid character \"{0}\" at line {1}, column {2}";
 							if (ch == '“' || ch == '”') message = "Invalid smart-quote character: {0}\r\nUse \" instead.\r\nLine: {1} Column: {2}";
-							throw new ParseException(string.Format(message, ch, lastLine, lastCol), "INVALID-CHAR", new Range(lastIndex, lastLine, lastCol, reader.Index, reader.Line, reader.Column));
+							throw new ParseException(string.Format(message, ch, lastLine, lastCol), ErrorCodes.InvalidChar, new Range(lastIndex, lastLine, lastCol, reader.Index, reader.Line, reader.Column));
 						}
 						break;
 				}
@@ -171,7 +171,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 				builder.Append((char) val);
 			}
 
-			if (val == -1) throw new ParseException("Double quote does not have matching double quote.", "EXPECTED-DOUBLE_QUOTE", new Range(firstIndex, firstLine, firstColumn, firstIndex + 1, firstLine, firstColumn + 1));
+			if (val == -1) throw new ParseException("Double quote does not have matching double quote.", ErrorCodes.ExpectedDoubleQuote, new Range(firstIndex, firstLine, firstColumn, firstIndex + 1, firstLine, firstColumn + 1));
 
 			return builder.ToString();
 		}
@@ -187,7 +187,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 			{
 				if (ch == QuoteChar) 
 				{
-					throw new ParseException("Invalid character [\"] at line " + reader.Line + ", column " + reader.Column, "INVALID-CHAR", new Range(reader.Index, reader.Line, reader.Column, reader.Index + 1, reader.Line, reader.Column + 1));
+					throw new ParseException("Invalid character [\"] at line " + reader.Line + ", column " + reader.Column, ErrorCodes.InvalidChar, new Range(reader.Index, reader.Line, reader.Column, reader.Index + 1, reader.Line, reader.Column + 1));
 				}
 				reader.Read();
 				builder.Append(ch);

@@ -61,7 +61,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 		/// <returns>A "Item" ElementNode.</returns>
 		private static ElementNode NewListItem(Token token)
 		{
-			var item = new ElementNode("Item");
+			var item = new ElementNode(PdoDocument.PdoListItemName);
 			var textNode = new TextNode(token.Value);
 			item.Add(textNode);
 			token.ApplyLocationToNode(item);
@@ -106,7 +106,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 						parent.SetEndingPosition(token.EndIndex, token.EndLine, token.EndColumn);
 						return;
 					}
-					throw new ParseException("Illegal closing bracket.", "UNEXPECTED-CLOSING_BRACKET", token.GetRange());
+					throw new ParseException("Illegal closing bracket.", ErrorCodes.UnexpectedClosingBracket, token.GetRange());
 				}
 
 				if (token.TokenType == TokenType.OpeningBracket)
@@ -118,13 +118,13 @@ namespace Mirarex.Pdox.Scripting.Pdo
 						var secondOpeningBracketToken = lexer.PopToken(parent);
 						if (secondOpeningBracketToken.Value != "[")
 						{
-							throw new ParseException("Expected open square bracket.", "DUNNO", secondOpeningBracketToken.GetRange());
+							throw new ParseException("Expected open square bracket.", ErrorCodes.Misc, secondOpeningBracketToken.GetRange());
 						}
 
 						var conditionToken = lexer.PopToken(parent);
 						if (conditionToken.TokenType != TokenType.Literal)
 						{
-							throw new ParseException("Expected variable.", "DUNNO", conditionToken.GetRange());
+							throw new ParseException("Expected variable.", ErrorCodes.Misc, conditionToken.GetRange());
 						}
 
 						var conditionString = conditionToken.Value;
@@ -139,13 +139,13 @@ namespace Mirarex.Pdox.Scripting.Pdo
 							var nextClosingBracket = lexer.PopToken(parent);
 							if (nextClosingBracket.Value != "]")
 							{
-								throw new ParseException("Expected ]", "DUNNO", nextClosingBracket.GetRange());
+								throw new ParseException("Expected ]", ErrorCodes.Misc, nextClosingBracket.GetRange());
 							}
 						}
 
 						// Create our weird conditional element.
 						var highLevelConditional = new ElementNode("special-conditional");
-						highLevelConditional.Metadata.Add("pdo:square-bracket-hack");
+						highLevelConditional.Metadata.Add(PdoDocument.PdoSquareBracketHackMetadataKey);
 						token.ApplyLocationToNode(highLevelConditional);
 						parent.Add(highLevelConditional);
 
@@ -165,8 +165,8 @@ namespace Mirarex.Pdox.Scripting.Pdo
 					}
 					else
 					{
-						var node = new ElementNode("Nameless");
-						node.Metadata.Add("pdo:nameless-node");
+						var node = new ElementNode(PdoDocument.PdoNamelessName);
+						node.Metadata.Add(PdoDocument.PdoNamelessMetadataKey);
 						token.ApplyLocationToNode(node);
 						parent.Add(node);
 						RecursiveRead(node, true);
@@ -187,7 +187,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 	
 						// Well, this is how we'll think of it
 						var node = new ElementNode(token.Value);
-						node.Metadata.Add("pdo:eu4-scripted-effect-block");
+						node.Metadata.Add(PdoDocument.PdoEu4ScriptedEffectBlock);
 						token.ApplyLocationToNode(node);
 						parent.Add(node);
 					}
@@ -197,7 +197,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 						if (!lexer.EnsureQueueCount(parent))
 						{
 							// ... but nothing comes after it...
-							throw new ParseException("Unexpected end of file following literal.", "UNEXPECTED-EOF",
+							throw new ParseException("Unexpected end of file following literal.", ErrorCodes.UnexpectedEndOfFile,
 													 token.GetRange());
 						}
 						var eolToken = lexer.PopToken(parent);
@@ -209,9 +209,9 @@ namespace Mirarex.Pdox.Scripting.Pdo
 							{
 								if (Eu4AreasHackApplies(parent))
 								{
-									if (!parent.Metadata.Contains("pdo:eu4-areas-hack"))
+									if (!parent.Metadata.Contains(PdoDocument.PdoEu4AreasHackMetadataKey))
 									{
-										parent.Metadata.Add("pdo:eu4-areas-hack");
+										parent.Metadata.Add(PdoDocument.PdoEu4AreasHackMetadataKey);
 									}
 								}
 								else
@@ -219,11 +219,11 @@ namespace Mirarex.Pdox.Scripting.Pdo
 									throw new ParseException(
 									string.Format("Token \"{0}\" at line {1}, column {2} must be an equals sign.",
 												   eolToken.Value, eolToken.StartLine, eolToken.StartColumn),
-									"EXPECTED-EQUALS_SIGN", eolToken.GetRange());
+									ErrorCodes.ExpectedEqualsSign, eolToken.GetRange());
 								}
 							}
 							
-							parent.Metadata.Add("pdo:list");
+							parent.Metadata.Add(PdoDocument.PdoListMetadataKey);
 
 							parent.Add(NewListItem(token));
 							return;
@@ -235,9 +235,9 @@ namespace Mirarex.Pdox.Scripting.Pdo
 							{
 								if (Eu4AreasHackApplies(parent))
 								{
-									if (!parent.Metadata.Contains("pdo:eu4-areas-hack"))
+									if (!parent.Metadata.Contains(PdoDocument.PdoEu4AreasHackMetadataKey))
 									{
-										parent.Metadata.Add("pdo:eu4-areas-hack");
+										parent.Metadata.Add(PdoDocument.PdoEu4AreasHackMetadataKey);
 									}
 								}
 								else
@@ -245,11 +245,11 @@ namespace Mirarex.Pdox.Scripting.Pdo
 									throw new ParseException(
 									string.Format("Token \"{0}\" at line {1}, column {2} must be an equals sign.",
 												   eolToken.Value, eolToken.StartLine, eolToken.StartColumn),
-									"EXPECTED-EQUALS_SIGN", eolToken.GetRange());
+									ErrorCodes.ExpectedEqualsSign, eolToken.GetRange());
 								}
 							}
 
-							parent.Metadata.Add("pdo:list");
+							parent.Metadata.Add(PdoDocument.PdoListMetadataKey);
 							
 							// ie. color = { red blue yellow } where token=red and eolToken=blue
 							parent.Add(NewListItem(token));
@@ -263,14 +263,14 @@ namespace Mirarex.Pdox.Scripting.Pdo
 										string.Format(
 											"Token \"{0}\" at line {1}, column {2} is part of a list and thus must be a literal.",
 											listToken.Value, listToken.StartLine, listToken.StartColumn),
-										"EXPECTED-LITERAL", listToken.GetRange());
+										ErrorCodes.ExpectedLiteral, listToken.GetRange());
 
 								parent.Add(NewListItem(listToken));
 							}
 							if (!lexer.EnsureQueueCount(parent))
 							{
 								throw new ParseException("The file was not properly closed by a closing bracket.",
-														 "EXPECTED-CLOSING_BRACKET", Range.Null);
+														 ErrorCodes.ExpectedClosingBracket, Range.Null);
 							}
 							var closingBracketToken = lexer.PopToken(parent);
 							parent.SetEndingPosition(closingBracketToken.EndIndex, closingBracketToken.EndLine,
@@ -285,9 +285,9 @@ namespace Mirarex.Pdox.Scripting.Pdo
 								throw new ParseException(
 									string.Format("Token \"{0}\" at line {1}, column {2} must be an equals sign.",
 												   eolToken.Value, eolToken.StartLine, eolToken.StartColumn),
-									"EXPECTED-EQUALS_SIGN", eolToken.GetRange());
+									ErrorCodes.ExpectedEqualsSign, eolToken.GetRange());
 							if (!lexer.EnsureQueueCount(parent))
-								throw new ParseException("Unexpected end of file.", "UNEXPECTED-EOF", Range.Null);
+								throw new ParseException("Unexpected end of file.", ErrorCodes.UnexpectedEndOfFile, Range.Null);
 							var valueToken = lexer.PopToken(parent);
 
 							// {stuff:{etc}}
@@ -306,7 +306,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 								valueToken.ApplyLocationToNode(textElement);
 								valueToken.ApplyLocationToNode(element);
 								element.SetStartingPosition(token.StartIndex, token.StartLine, token.StartColumn);
-								if (valueToken.Flag) element.Metadata.Add("pdo:need-quotes");
+								if (valueToken.Flag) element.Metadata.Add(PdoDocument.PdoNeedsQuotesMetadataKey);
 								parent.Add(element);
 							}
 							else
@@ -314,7 +314,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 								throw new ParseException(
 									string.Format("Token \"{0}\" at line {1}, column {2} must be a literal or opening bracket.",
 												   valueToken.Value, valueToken.StartLine, valueToken.StartColumn),
-									"EXPECTED-LITERAL_OR_OPENING_BRACKET", valueToken.GetRange());
+									ErrorCodes.ExpectedLiteralOrOpenBracket, valueToken.GetRange());
 							}
 						}
 					}
@@ -324,10 +324,10 @@ namespace Mirarex.Pdox.Scripting.Pdo
 					throw new ParseException(
 						string.Format("Token \"{0}\" at line {1}, column {2} must be a literal.",
 									   token.Value, token.StartLine, token.StartColumn),
-						"EXPECTED-LITERAL", token.GetRange());
+						ErrorCodes.ExpectedLiteral, token.GetRange());
 				}
 			}
-			if (mustCloseBracket) throw new ParseException("The file was not properly closed by a closing bracket.", "EXPECTED-CLOSING_BRACKET", Range.Null);
+			if (mustCloseBracket) throw new ParseException("The file was not properly closed by a closing bracket.", ErrorCodes.ExpectedClosingBracket, Range.Null);
 		}
 		#endregion
 

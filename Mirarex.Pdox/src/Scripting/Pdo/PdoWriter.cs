@@ -59,19 +59,19 @@ namespace Mirarex.Pdox.Scripting.Pdo
 				case NodeType.Element: {
 					var element = (ElementNode) node;
 
-					var isNamelessNode = element.HasMetadata && element.Metadata.Contains("pdo:nameless-node");
+					var isNamelessNode = element.HasMetadata && element.Metadata.Contains(PdoDocument.PdoNamelessMetadataKey);
 
-					if (element.HasMetadata && element.Metadata.Contains("pdo:list"))
+					if (element.HasMetadata && element.Metadata.Contains(PdoDocument.PdoListMetadataKey))
 					{						
 						writer.Write(tab);
 						writer.Write(isNamelessNode ? "{ " : element.Name + " = { ");
 						// Named children, such as an area's color, come before the list's values.
-						foreach (var other in element.Elements().Where(e => e.Name != "Item"))
+						foreach (var other in element.Elements().Where(e => e.Name != PdoDocument.PdoListItemName))
 						{
 							WriteRec(other, writer, string.Empty);
 							writer.Write(" ");
 						}
-						foreach (TextNode sub in element.Elements("Item").SelectMany(e => e.Children()))
+						foreach (TextNode sub in element.Elements(PdoDocument.PdoListItemName).SelectMany(e => e.Children()))
 						{
 							var text = PdoEncoder.Encode(sub.Text);
 							writer.Write(NeedsQuotes(text) ? "\"" + text + "\" " : text + " ");
@@ -82,7 +82,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 					{
 						var text = PdoEncoder.Encode(((TextNode) element[0]).Text);
 						bool needsQuotes;
-						if (element.HasMetadata && element.Metadata.Contains("pdo:need-quotes")) needsQuotes = true;
+						if (element.HasMetadata && element.Metadata.Contains(PdoDocument.PdoNeedsQuotesMetadataKey)) needsQuotes = true;
 						else needsQuotes = NeedsQuotes(text);
 						writer.Write(tab);
 						writer.Write(element.Name);
@@ -91,7 +91,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 						writer.Write(text);
 						if (needsQuotes) writer.Write('\"');
 					}
-					else if (element.HasMetadata && element.Metadata.Contains("pdo:square-bracket-hack"))
+					else if (element.HasMetadata && element.Metadata.Contains(PdoDocument.PdoSquareBracketHackMetadataKey))
 					{
 						writer.Write(tab);
 						writer.Write("[[" + element.CoerceElement("conditional-name").CoerceString() + "]");
@@ -107,7 +107,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 					else if (!element.HasChildren)
 					{
 						writer.Write(tab);
-						if (element.HasMetadata && element.Metadata.Contains("pdo:eu4-scripted-effect-block"))
+						if (element.HasMetadata && element.Metadata.Contains(PdoDocument.PdoEu4ScriptedEffectBlock))
 							writer.Write(element.Name);
 						else
 							writer.Write(isNamelessNode ? "{ }" : element.Name + " = { }");
