@@ -125,7 +125,7 @@ namespace Mirarex.Validator
 		[Obfuscation(Feature = "renaming", Exclude = false)]
 		private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
 		{
-			Log.E(Tag, Mirarex.Validator.Properties.Resources.App_FatalErrorFormat.FormatCurrentCulture(DateTime.UtcNow, Assembly.GetExecutingAssembly().GetName().Version, e.Exception, "1.38.4"));
+			Log.E(Tag, Mirarex.Validator.Properties.Resources.App_FatalErrorFormat.FormatCurrentCulture(DateTime.UtcNow, Assembly.GetExecutingAssembly().GetName().Version, e.Exception, _Internal.VersionName));
 			MessageBox.Show(Mirarex.Validator.Properties.Resources.App_FatalErrorMessage);
 			e.Handled = true;
 			DispatcherUnhandledException -= App_DispatcherUnhandledException;

@@ -29,7 +29,7 @@ namespace Mirarex.Validator
 		public MainWindow()
 		{
 			InitializeComponent();
-			Title = AttributeExtensions.FormatCurrentCulture(Properties.Resources.MainWindow_Title, new Object[] { "1.38.4", Assembly.GetExecutingAssembly().GetName().Version });
+			Title = Properties.Resources.MainWindow_Title.FormatCurrentCulture(_Internal.VersionName, Assembly.GetExecutingAssembly().GetName().Version);
 		}
 
 		private static T FindVisualChild<T>(DependencyObject obj) where T : DependencyObject
