@@ -52,9 +52,7 @@ namespace Mirarex.Validator
 		[Obfuscation(Feature = "renaming", Exclude = false)]
 		private static CultureInfo CreateTestCulture()
 		{
-			var testCulture = new CultureInfo("se-NO");
-
-			return testCulture;
+			return new CultureInfo("se-NO");
 		}
 
 		[SuppressMessage("Microsoft.Globalization", "CA1303:Do not pass literals as localized parameters")]

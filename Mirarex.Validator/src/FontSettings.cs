@@ -37,16 +37,14 @@ namespace Mirarex.Validator
 			if(!string.IsNullOrEmpty(registry.MainHive.GetString(fontFamilyKey, string.Empty)))
 			{
 				string family = registry.MainHive.GetString(fontFamilyKey, string.Empty);
-				FontFamily fontFamily = Fonts.SystemFontFamilies.Single(f => f.ToString() == family);
-				Application.Current.Resources[fontFamilyKey] = fontFamily;
+				Application.Current.Resources[fontFamilyKey] = Fonts.SystemFontFamilies.Single(f => f.ToString() == family);
 			}
 			else
 				Application.Current.Resources[fontFamilyKey] = TextElement.FontFamilyProperty.DefaultMetadata.DefaultValue;
 
 			if (registry.MainHive.GetDouble(fontSizeKey, -1) != -1)
 			{
-				double fontSize = registry.MainHive.GetDouble(fontSizeKey, -1);
-				Application.Current.Resources[fontSizeKey] = fontSize;
+				Application.Current.Resources[fontSizeKey] = registry.MainHive.GetDouble(fontSizeKey, -1);
 			}
 			else
 				Application.Current.Resources[fontSizeKey] = TextElement.FontSizeProperty.DefaultMetadata.DefaultValue;

@@ -95,8 +95,7 @@ namespace Mirarex.Validator
 		/// </summary>
 		public static string GetPlacement(IntPtr windowHandle)
 		{
-			WINDOWPLACEMENT placement;
-			placement = new WINDOWPLACEMENT();
+			var placement = new WINDOWPLACEMENT();
 			GetWindowPlacement(windowHandle, out placement);
 
 			int size = Marshal.SizeOf(placement);

@@ -20,7 +20,7 @@ namespace Mirarex.Pdox.IO
 		public override IList<CFilePath> GetFiles(DirectoryPath path, string searchPattern, SearchOption searchOption)
 		{
 			return DirectoryGetFiles(RootPath.ChildDirectory(path), searchPattern, searchOption).Select(
-				p => (CFilePath) CFilePath.CreatePath(p, this)).ToList();
+				p => CFilePath.CreatePath(p, this)).ToList();
 		}
 
 

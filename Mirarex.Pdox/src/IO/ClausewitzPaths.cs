@@ -533,7 +533,7 @@ namespace Mirarex.Pdox.IO
                 // at C:\Game\mod\foo.mod with path "mod/foo" gives C:\Game\mod\foo.
                 ModPath = Path.IsPathRooted(modPath) ?
                     new DirectoryPath(modPath) :
-                    ((FilePath)path).ParentDirectory.ParentDirectory.ChildDirectory(modPath);
+                    path.ParentDirectory.ParentDirectory.ChildDirectory(modPath);
 
                 HasArchiveNode = archiveNode != null;
                 // Every replace_path node contributes, and each may hold one or several folders.

@@ -33,8 +33,7 @@ namespace Mirarex.Pdox.Scripting.Pdo
 		{
 			if (tokenQueue.Count == 0) EnsureQueueCount(parentNode);
 			Contract.Assume(tokenQueue.Count > 0);
-			var token = tokenQueue[0];
-			return token;
+			return tokenQueue[0];
 		}
 
 		public bool EnsureQueueCount(ElementNode parentNode)
@@ -42,14 +41,14 @@ namespace Mirarex.Pdox.Scripting.Pdo
 			while (tokenQueue.Count < 1)
 			{
 				if (!ReadNextToken(prevToken)) return false;
-				var num = tokenQueue.Count - 1;
-				prevToken = tokenQueue[num];
-				if (tokenQueue[num].TokenType == TokenType.Comment)
+				var last = tokenQueue.Count - 1;
+				prevToken = tokenQueue[last];
+				if (tokenQueue[last].TokenType == TokenType.Comment)
 				{
-					var node = new CommentNode(tokenQueue[num].Value);
-					tokenQueue[num].ApplyLocationToNode(node);
+					var node = new CommentNode(tokenQueue[last].Value);
+					tokenQueue[last].ApplyLocationToNode(node);
 					parentNode.Add(node);
-					tokenQueue.RemoveAt(num);
+					tokenQueue.RemoveAt(last);
 				}
 			}
 			return true;

@@ -143,7 +143,6 @@ namespace Mirarex.Pdox.Scripting.Pdo
 				default:
 					throw new Exception();
 			}
-			return;
 		}
 
 		#endregion
