@@ -151,17 +151,17 @@ namespace Mirarex.Pdox.IO
             int rootLength = RootPath.ToString().Length + 1;
             for (int i = 0; i < dependencySortedMods.Count; i++)
             {
-                var dfMod = dependencySortedMods[i];
-                int modlength = rootLength + dfMod.ModPath.ToString().Length + 1;
+                var dependencyMod = dependencySortedMods[i];
+                int modlength = rootLength + dependencyMod.ModPath.ToString().Length + 1;
 
-                var fromCurrDepMod = RootPath + dfMod.ModPath + path;
-                if (fromCurrDepMod.Exists())
+                var fromDependencyMod = RootPath + dependencyMod.ModPath + path;
+                if (fromDependencyMod.Exists())
                 {
-                    foreach (var item in DirectoryGetFiles(fromCurrDepMod, searchPattern, searchOption))
+                    foreach (var item in DirectoryGetFiles(fromDependencyMod, searchPattern, searchOption))
                         uniqueFiles.Add(item.Remove(0, modlength));
                 }
 
-                if (dfMod.ReplacePaths.Any(p => p.IsRootOf(path)))
+                if (dependencyMod.ReplacePaths.Any(p => p.IsRootOf(path)))
                 {
                     notReplaced = false;
                     break;
