@@ -28,7 +28,7 @@ namespace Mirarex.Pdox.IO
         {
             return
                 DirectoryGetFiles(RootPath.ChildDirectory(path), searchPattern, searchOption)
-                    .Select(p => CFilePath.CreatePath(p.Remove(0, RootPath.ToString().Length + 1), this))
+                    .Select(p => CFilePath.CreatePath(p.Remove(0, rootPathLength), this))
                     .ToList();
         }
 
